@@ -1,0 +1,109 @@
+using admin_web.Client.Infrastructure.Authentication;
+using admin_web.Client.Infrastructure.Managers.Identity.Account;
+using admin_web.Client.Infrastructure.Managers.Identity.Authentication;
+using admin_web.Client.Infrastructure.Managers.Identity.Users;
+using admin_web.Client.Infrastructure.Managers.Interceptors;
+using admin_web.Client.Infrastructure.Managers.Preferences;
+using admin_web.Client.Infrastructure.Managers.UrbanDelivery.Policies;
+using admin_web.Client.Infrastructure.Managers.Urbandelivery.Maps;
+using admin_web.Client.Infrastructure.Managers.Urbandelivery.Orders;
+using admin_web.Client.Infrastructure.Managers.Urbandelivery.Partners;
+using admin_web.Client.Infrastructure.Managers.Urbandelivery.Printing;
+using admin_web.Client.Infrastructure.Managers.Urbandelivery.Settlement;
+using admin_web.Client.Infrastructure.Managers.Urbandelivery.Users;
+using Blazored.LocalStorage;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
+using MudBlazor;
+using System.Net.Http;
+
+namespace admin_web.Client.Pages.DortevexUsers
+{
+    [Authorize]
+    public class DeleteUserModal : ComponentBase
+    {
+        /// <summary>
+        /// Only set when the dialog is opened through IDialogService; if it is rendered directly
+        /// this stays null and both buttons throw.
+        /// </summary>
+        [CascadingParameter] private MudDialogInstance MudDialog { get; set; }
+
+        [Parameter] public string ContentText { get; set; }
+        [Parameter] public string ButtonText { get; set; }
+        [Parameter] public Color Color { get; set; }
+
+        /// <summary>
+        /// Sequence numbers are fixed literals so the renderer can match nodes between renders;
+        /// keep each one tied to its position instead of computing them.
+        /// </summary>
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        {
+            builder.OpenComponent<MudDialog>(0);
+            // The attribute names must match MudDialog's parameter names exactly; a misspelling is
+            // caught only at runtime.
+            builder.AddAttribute(1, "DialogContent", (RenderFragment)(content =>
+            {
+                content.OpenComponent<MudText>(2);
+                content.AddAttribute(3, "ChildContent", (RenderFragment)(text => text.AddContent(4, ContentText)));
+                content.CloseComponent();
+            }));
+            builder.AddAttribute(5, "DialogActions", (RenderFragment)(actions =>
+            {
+                actions.OpenComponent<MudButton>(6);
+                actions.AddAttribute(7, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
+                actions.AddAttribute(8, "ChildContent", (RenderFragment)(label => label.AddContent(9, "Cancel")));
+                actions.CloseComponent();
+                // Whitespace between the buttons, so they are spaced as they would be in Razor
+                // markup.
+                actions.AddMarkupContent(10, "\r\n        ");
+                actions.OpenComponent<MudButton>(11);
+                // The passed colour and the filled style apply only to the confirm button; Cancel
+                // keeps MudBlazor's defaults.
+                actions.AddAttribute(12, "Color", Color);
+                actions.AddAttribute(13, "Variant", Variant.Filled);
+                actions.AddAttribute(14, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Submit));
+                actions.AddAttribute(15, "ChildContent", (RenderFragment)(label => label.AddContent(16, ButtonText)));
+                actions.CloseComponent();
+            }));
+            builder.CloseComponent();
+        }
+
+        /// <summary>
+        /// Closes with Ok(true), so the caller sees a result that is not cancelled and whose data
+        /// is true.
+        /// </summary>
+        private void Submit()
+        {
+            MudDialog.Close(DialogResult.Ok(true));
+        }
+
+        /// <summary>
+        /// Produces a cancelled result, which the caller can tell apart from confirmation.
+        /// </summary>
+        private void Cancel() => MudDialog.Cancel();
+
+        [Inject] private IKakaoMapManager _kakaoMapManager { get; set; }
+        [Inject] private IDortevexPrintingManager _dortevexPrintingManager { get; set; }
+        [Inject] private IDortevexPolicyManager _dortevexPolicyManager { get; set; }
+        [Inject] private IDortevexSettlementManager _dortevexSettlementManager { get; set; }
+        [Inject] private IDortevexOrderManager _dortevexOrderManager { get; set; }
+        [Inject] private IDortevexPartnerManager _dortevexPartnerManager { get; set; }
+        [Inject] private IDortevexUserManager _dortevexUserManager { get; set; }
+        [Inject] private IJSRuntime _jsRuntime { get; set; }
+        [Inject] private ILocalStorageService _localStorage { get; set; }        
+        [Inject] private IUserManager _userManager { get; set; }
+        [Inject] private ClientPreferenceManager _clientPreferenceManager { get; set; }
+        [Inject] private IHttpInterceptorManager _interceptor { get; set; }
+        [Inject] private HttpClient _httpClient { get; set; }
+        [Inject] private IDialogService _dialogService { get; set; }
+        [Inject] private ISnackbar _snackBar { get; set; }
+        [Inject] private IAuthorizationService _authorizationService { get; set; }
+        [Inject] private BlazorHeroStateProvider _stateProvider { get; set; }
+        [Inject] private NavigationManager _navigationManager { get; set; }
+        [Inject] private IAccountManager _accountManager { get; set; }
+        [Inject] private IAuthenticationManager _authenticationManager { get; set; }
+    }
+}

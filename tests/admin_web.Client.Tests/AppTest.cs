@@ -1,0 +1,74 @@
+using admin_web.Client.Infrastructure.Extensions;
+using admin_web.Client.Infrastructure.Managers.Identity.Authentication;
+using Blazored.LocalStorage;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+
+namespace admin_web.Client.Tests
+{
+    /// <summary>
+    /// Renders the client's components with the services Program.cs registers, against the server stand-in
+    /// started on a loopback port (a fresh store for each test).
+    /// </summary>
+    public abstract class AppTest : BunitContext
+    {
+        protected readonly WebApplicationFactory<Program> Server = new();
+
+        protected readonly MemoryLocalStorage LocalStorage = new();
+
+        protected AppTest()
+        {
+            Server.UseKestrel(0);
+            Server.StartServer();
+            var baseAddress = Server.ClientOptions.BaseAddress.ToString();
+            JSInterop.Mode = JSRuntimeMode.Loose;
+            Services.AddClientServices(baseAddress);
+            Services.AddSingleton<ILocalStorageService>(LocalStorage);
+            Services.AddSingleton<NavigationManager>(new TestNavigationManager(baseAddress));
+        }
+
+        protected IConfiguration ServerConfig => Server.Services.GetRequiredService<IConfiguration>();
+
+        protected T Get<T>() => Services.GetRequiredService<T>();
+
+        /// <summary>
+        /// Signs in with the staff account, as the sign-in page does.
+        /// </summary>
+        protected async Task SignInAsync()
+        {
+            var result = await Get<IAuthenticationManager>().Login(ServerConfig["StaffAccount:Email"], ServerConfig["StaffAccount:Password"]);
+            Assert.True(result.Succeeded, string.Join(" ", result.Messages));
+        }
+
+        /// <summary>
+        /// The providers MainLayout renders, so that dialogs, popovers and snackbars show.
+        /// </summary>
+        protected IRenderedComponent<MudDialogProvider> RenderProviders()
+        {
+            Render<MudPopoverProvider>();
+            Render<MudSnackbarProvider>();
+            return Render<MudDialogProvider>();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            Server.Dispose();
+            base.Dispose(disposing);
+        }
+    }
+
+    public class TestNavigationManager : NavigationManager
+    {
+        public TestNavigationManager(string baseUri) => Initialize(baseUri, baseUri);
+
+        protected override void NavigateToCore(string uri, NavigationOptions options)
+        {
+            Uri = ToAbsoluteUri(uri).ToString();
+            NotifyLocationChanged(false);
+        }
+    }
+}
