@@ -1,3 +1,4 @@
+using AngleSharp.Dom;
 using admin_web.Client.Infrastructure.Extensions;
 using admin_web.Client.Infrastructure.Managers.Identity.Authentication;
 using Blazored.LocalStorage;
@@ -14,7 +15,7 @@ namespace admin_web.Client.Tests
     /// Renders the client's components with the services Program.cs registers, against the server stand-in
     /// started on a loopback port (a fresh store for each test).
     /// </summary>
-    public abstract class AppTest : BunitContext
+    public abstract class AppTest : BunitContext, IAsyncLifetime
     {
         protected readonly WebApplicationFactory<Program> Server = new();
 
@@ -49,15 +50,43 @@ namespace admin_web.Client.Tests
         /// </summary>
         protected IRenderedComponent<MudDialogProvider> RenderProviders()
         {
-            Render<MudPopoverProvider>();
-            Render<MudSnackbarProvider>();
+            Popovers = Render<MudPopoverProvider>();
+            Snackbars = Render<MudSnackbarProvider>();
             return Render<MudDialogProvider>();
         }
 
-        protected override void Dispose(bool disposing)
+        protected IRenderedComponent<MudPopoverProvider> Popovers { get; private set; }
+
+        protected IRenderedComponent<MudSnackbarProvider> Snackbars { get; private set; }
+
+        /// <summary>
+        /// The table rows of a rendered page that contain the text.
+        /// </summary>
+        protected static List<IElement> Rows<T>(IRenderedComponent<T> cut, string text = "") where T : IComponent
+            => cut.FindAll("tbody tr.mud-table-row").Where(r => r.TextContent.Contains(text)).ToList();
+
+        /// <summary>
+        /// Opens the row's action menu and clicks the item.
+        /// </summary>
+        protected void ClickMenuItem(IElement row, string item)
         {
-            Server.Dispose();
-            base.Dispose(disposing);
+            row.QuerySelector(".mud-menu button")!.Click();
+            Popovers.WaitForAssertion(() => Assert.Contains(item, Popovers.Markup));
+            Popovers.FindAll(".mud-popover-open .mud-list-item").Single(e => e.TextContent.Trim() == item).Click();
+        }
+
+        protected static IElement Button<T>(IRenderedComponent<T> cut, string text) where T : IComponent
+            => cut.FindAll("button").Single(b => b.TextContent.Trim() == text);
+
+        Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
+
+        /// <summary>
+        /// MudBlazor's services dispose only asynchronously; xunit calls this before Dispose.
+        /// </summary>
+        async Task IAsyncLifetime.DisposeAsync()
+        {
+            await DisposeAsync();
+            await Server.DisposeAsync();
         }
     }
 
