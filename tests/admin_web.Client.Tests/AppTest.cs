@@ -78,6 +78,16 @@ namespace admin_web.Client.Tests
         protected static IElement Button<T>(IRenderedComponent<T> cut, string text) where T : IComponent
             => cut.FindAll("button").Single(b => b.TextContent.Trim() == text);
 
+        /// <summary>
+        /// Types into the autocomplete at the index (of the inputs in the component) and picks the suggestion containing the item text.
+        /// </summary>
+        protected void Pick<T>(IRenderedComponent<T> cut, int input, string text, string item) where T : IComponent
+        {
+            cut.FindAll("input")[input].Input(text);
+            Popovers.WaitForAssertion(() => Assert.Contains(Popovers.FindAll(".mud-popover-open .mud-list-item"), e => e.TextContent.Contains(item)), TimeSpan.FromSeconds(5));
+            Popovers.FindAll(".mud-popover-open .mud-list-item").First(e => e.TextContent.Contains(item)).Click();
+        }
+
         Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
 
         /// <summary>

@@ -76,8 +76,13 @@ namespace admin_web.Client.Tests
             Button(dialogs, "Update").Click();
 
             dialogs.WaitForAssertion(() => Assert.DoesNotContain("주소변경", dialogs.Markup));
-            await Search(cut, "고객AA");
-            cut.WaitForAssertion(() => Assert.Single(Rows(cut, "D26121400001")));
+            // The dialog's own reload may still be under way: search until the table shows the search's answer.
+            for (var i = 0; i < 10 && Rows(cut).Count != 1; i++)
+            {
+                await Search(cut, "고객AA");
+                await Task.Delay(200);
+            }
+            Assert.Single(Rows(cut, "D26121400001"));
             Rows(cut, "D26121400001")[0].QuerySelector("button")!.Click();
             Assert.Contains("고객AA", cut.Markup);
             Assert.Contains("1203호", cut.Markup);
