@@ -83,10 +83,31 @@ namespace admin_web.Client.Tests
         /// </summary>
         protected void Pick<T>(IRenderedComponent<T> cut, int input, string text, string item) where T : IComponent
         {
-            cut.FindAll("input")[input].Input(text);
-            Popovers.WaitForAssertion(() => Assert.Contains(Popovers.FindAll(".mud-popover-open .mud-list-item"), e => e.TextContent.Contains(item)), TimeSpan.FromSeconds(5));
-            Popovers.FindAll(".mud-popover-open .mud-list-item").First(e => e.TextContent.Contains(item)).Click();
+            IElement Suggestion() => Popovers.FindAll(".mud-popover-open .mud-list-item").FirstOrDefault(e => e.TextContent.Contains(item));
+            // A dialog still loading may reset the field after the first keystrokes: type again until the suggestion shows.
+            for (var attempt = 0; ; attempt++)
+            {
+                if (attempt > 0) cut.FindAll("input")[input].Input("");
+                cut.FindAll("input")[input].Input(text);
+                try
+                {
+                    Popovers.WaitForAssertion(() => Assert.NotNull(Suggestion()), TimeSpan.FromSeconds(2));
+                    break;
+                }
+                catch (Exception) when (attempt < 4) { }
+            }
+            Suggestion()!.Click();
         }
+
+        /// <summary>
+        /// Opens the details of the first row containing the row text (again, if a reload closed them) until they show the expected text.
+        /// </summary>
+        protected static void ShowDetails<T>(IRenderedComponent<T> cut, string rowText, string expected) where T : IComponent
+            => cut.WaitForAssertion(() =>
+            {
+                if (!cut.Markup.Contains(expected)) Rows(cut, rowText).First().QuerySelector("button")!.Click();
+                Assert.Contains(expected, cut.Markup);
+            });
 
         Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
 

@@ -48,8 +48,7 @@ namespace admin_web.Client.Tests
             var row = Rows(cut)[0];
             Assert.Contains("이서연", row.TextContent);
             Assert.Contains("종로3가", row.TextContent);
-            row.QuerySelector("button")!.Click();
-            Assert.Contains("010-5555-0001", cut.Markup);
+            ShowDetails(cut, "종로3가", "010-5555-0001");
             Assert.Contains($"<b>결제금액</b> {fare}", cut.Markup);
         }
 
@@ -81,7 +80,7 @@ namespace admin_web.Client.Tests
             dialogs.WaitForAssertion(() => Assert.DoesNotContain("요금산정", dialogs.Markup));
             cut.WaitForAssertion(() => Assert.Contains("종로3가", Rows(cut)[0].TextContent));
             Assert.Contains("StopOver", Rows(cut)[0].TextContent);
-            Rows(cut)[0].QuerySelector("button")!.Click();
+            ShowDetails(cut, "종로3가", "<b>도착지</b> 중구 허브");
             Assert.Contains("<b>출발지</b> 이서연", cut.Markup);
             Assert.Contains("<b>도착지</b> 중구 허브", cut.Markup);
             Assert.Contains("<b>출발지</b> 중구 허브", cut.Markup);

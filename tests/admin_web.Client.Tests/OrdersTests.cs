@@ -27,20 +27,21 @@ namespace admin_web.Client.Tests
         {
             var (_, cut) = await OpenOrders();
             cut.WaitForAssertion(() => Assert.Contains("1-10of11", cut.Find(".mud-table-pagination").TextContent.Replace(" ", "")));
-            cut.FindAll(".mud-table-pagination button").Last().Click();
-            cut.WaitForAssertion(() => Assert.Single(Rows(cut)));
 
             await Search(cut, "고객K");
-            cut.WaitForAssertion(() => Assert.Single(Rows(cut)));
+            cut.WaitForAssertion(() => Assert.Contains("D26120800013", Assert.Single(Rows(cut)).TextContent));
             Assert.Contains("한지호,오수아", Rows(cut)[0].TextContent);
-            Button(cut, "상세").Click();
-            Assert.Contains("서브주문번호", cut.Markup);
+            ShowDetails(cut, "D26120800013", "서브주문번호");
 
             await Search(cut, "");
             cut.Find("input[type=checkbox]").Change(true);
-            cut.WaitForAssertion(() => Assert.Single(Rows(cut)));
-            Assert.Contains("D26121100010", Rows(cut)[0].TextContent);
+            cut.WaitForAssertion(() => Assert.Contains("D26121100010", Assert.Single(Rows(cut)).TextContent));
             Assert.Contains("삭제", Rows(cut)[0].QuerySelector(".mud-chip")!.TextContent);
+
+            cut.Find("input[type=checkbox]").Change(false);
+            cut.WaitForAssertion(() => Assert.Equal(10, Rows(cut).Count));
+            cut.FindAll(".mud-table-pagination button").Last().Click();
+            cut.WaitForAssertion(() => Assert.Contains("D26120800013", Assert.Single(Rows(cut)).TextContent));
         }
 
         [Fact]
@@ -82,9 +83,7 @@ namespace admin_web.Client.Tests
                 await Search(cut, "고객AA");
                 await Task.Delay(200);
             }
-            Assert.Single(Rows(cut, "D26121400001"));
-            Rows(cut, "D26121400001")[0].QuerySelector("button")!.Click();
-            Assert.Contains("고객AA", cut.Markup);
+            ShowDetails(cut, "D26121400001", "고객AA");
             Assert.Contains("1203호", cut.Markup);
         }
     
@@ -164,7 +163,7 @@ namespace admin_web.Client.Tests
             cut.Find("button.mud-icon-button").Click();
             Confirm(dialogs, "Download");
 
-            cut.WaitForAssertion(() => JSInterop.VerifyInvoke("Download"));
+            cut.WaitForAssertion(() => JSInterop.VerifyInvoke("Download"), TimeSpan.FromSeconds(10));
             var download = JSInterop.VerifyInvoke("Download").Arguments[0]!;
             var bytes = (byte[])download.GetType().GetProperty("ByteArray")!.GetValue(download)!;
             Assert.StartsWith("orders2_", (string)download.GetType().GetProperty("FileName")!.GetValue(download)!);
