@@ -29,9 +29,9 @@ namespace admin_web.Client.Tests
             cut.WaitForAssertion(() => Assert.Contains("1-10of11", cut.Find(".mud-table-pagination").TextContent.Replace(" ", "")));
 
             await Search(cut, "고객K");
-            cut.WaitForAssertion(() => Assert.Contains("D26120800013", Assert.Single(Rows(cut)).TextContent));
+            cut.WaitForAssertion(() => Assert.Contains("D26120500013", Assert.Single(Rows(cut)).TextContent));
             Assert.Contains("한지호,오수아", Rows(cut)[0].TextContent);
-            ShowDetails(cut, "D26120800013", "서브주문번호");
+            ShowDetails(cut, "D26120500013", "서브주문번호");
 
             await Search(cut, "");
             cut.Find("input[type=checkbox]").Change(true);
@@ -41,7 +41,7 @@ namespace admin_web.Client.Tests
             cut.Find("input[type=checkbox]").Change(false);
             cut.WaitForAssertion(() => Assert.Equal(10, Rows(cut).Count));
             cut.FindAll(".mud-table-pagination button").Last().Click();
-            cut.WaitForAssertion(() => Assert.Contains("D26120800013", Assert.Single(Rows(cut)).TextContent));
+            cut.WaitForAssertion(() => Assert.Contains("D26120500013", Assert.Single(Rows(cut)).TextContent));
         }
 
         [Fact]
@@ -127,11 +127,11 @@ namespace admin_web.Client.Tests
         public async Task StopOverDetailShowsEverySubOrderAndOpensAPhoto()
         {
             var (dialogs, cut) = await OpenOrders();
-            await Search(cut, "D26120800013");
+            await Search(cut, "D26120500013");
             cut.WaitForAssertion(() => Assert.Single(Rows(cut)));
-            ClickMenuItem(Rows(cut, "D26120800013").Single(), "주문상세");
-            dialogs.WaitForAssertion(() => Assert.Contains("D26120800013-2", dialogs.Markup));
-            Assert.Contains("D26120800013-1", dialogs.Markup);
+            ClickMenuItem(Rows(cut, "D26120500013").Single(), "주문상세");
+            dialogs.WaitForAssertion(() => Assert.Contains("D26120500013-2", dialogs.Markup));
+            Assert.Contains("D26120500013-1", dialogs.Markup);
             Assert.Contains("집하", dialogs.Markup);
             Assert.Contains("한지호 (010-2222-0001)", dialogs.Markup);
             Assert.Contains("오수아 (010-2222-0002)", dialogs.Markup);
