@@ -21,6 +21,12 @@ namespace admin_web.Client.Tests
 
         protected readonly MemoryLocalStorage LocalStorage = new();
 
+        static AppTest()
+        {
+            // A test's server and the page share two cores: allow the server time to answer.
+            BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+        }
+
         protected AppTest()
         {
             Server.UseKestrel(0);

@@ -15,15 +15,22 @@ namespace admin_web.Client.Tests
                 .QuerySelector(".mud-typography-h5")!.TextContent.Trim();
 
         /// <summary>
-        /// In the browser the hub's callbacks run on the page's one thread and render from there; here they run on
-        /// another thread, where Home's StateHasChanged is refused, so the test renders again to show what they set.
+        /// Waits for the hub's push to reach the page (it keeps the model in local storage), then renders the page again:
+        /// in the browser the hub's callbacks run on the page's one thread and render from there, but here they run on
+        /// another thread, where Home's StateHasChanged is refused.
         /// </summary>
-        private static void WaitForTiles(IRenderedComponent<Home> cut, Action assertion)
-            => cut.WaitForAssertion(() =>
+        private async Task WaitForPush(IRenderedComponent<Home> cut, Func<DortevexDashboardModel, bool> arrived)
+        {
+            for (var i = 0; i < 100; i++)
             {
-                cut.Render();
-                assertion();
-            }, TimeSpan.FromSeconds(10));
+                var stored = await LocalStorage.GetItemAsync<DortevexDashboardModel>(StorageConstants.Local.DashboardItem);
+                if (stored != null && arrived(stored)) break;
+                await Task.Delay(100);
+            }
+            // The hub's UpdateDashboard follows its model at once; let its handler finish before rendering.
+            await Task.Delay(500);
+            cut.Render();
+        }
 
         [Fact]
         public async Task AFreshBrowserGetsTheStoresCountsAndTheirChangesWithoutAReload()
@@ -31,14 +38,15 @@ namespace admin_web.Client.Tests
             await SignInAsync();
             RenderProviders();
             var cut = Render<Home>();
-            WaitForTiles(cut, () => Assert.Equal("13", Tile(cut, "주문건수(전체)")));
+            await WaitForPush(cut, model => model.TotalOrderCount > 0);
+            Assert.Equal("13", Tile(cut, "주문건수(전체)"));
             Assert.Equal(new[] { "10", "2", "4", "3", "1", "1", "1" },
                 new[] { "주문건수(일별)", "간편접수 분류대기", "주문생성", "파트너대기", "픽업중", "배송중", "배송완료" }.Select(label => Tile(cut, label)));
             Assert.Contains("<table class=\"chart-line\">", cut.Markup);
 
             Assert.True((await Get<IDortevexOrderManager>().ChangeOrderState("D26121400002", "WaitPickup")).success);
-            WaitForTiles(cut, () => Assert.Equal(("2", "2"), (Tile(cut, "파트너대기"), Tile(cut, "픽업중"))));
-            Assert.Equal(2, (await LocalStorage.GetItemAsync<DortevexDashboardModel>(StorageConstants.Local.DashboardItem)).TodayWaitPickupCount);
+            await WaitForPush(cut, model => model.TodayWaitPickupCount == 2);
+            Assert.Equal(("2", "2"), (Tile(cut, "파트너대기"), Tile(cut, "픽업중")));
         }
 
         [Fact]

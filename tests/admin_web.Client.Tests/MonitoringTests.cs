@@ -11,7 +11,7 @@ namespace admin_web.Client.Tests
             await SignInAsync();
             RenderProviders();
             var cut = Render<MonitoringMap>();
-            cut.WaitForAssertion(() => Assert.Equal(3, cut.FindAll(".map-marker").Count));
+            cut.WaitForAssertion(() => Assert.Equal((3, 3), (cut.FindAll(".map-marker").Count, Rows(cut).Count)));
             return cut;
         }
 
@@ -34,7 +34,7 @@ namespace admin_web.Client.Tests
             Assert.True((await Get<IDortevexOrderManager>().ChangeOrderState("D26121400003", "WaitPickup")).success);
             Button(cut, "REFRESH").Click();
             cut.WaitForAssertion(() => Assert.Equal(new[] { "1 @ 37.5133, 127.1001", "2 @ 37.5704, 126.9921" }, cut.FindAll(".map-marker").Select(m => m.TextContent)));
-            Assert.Equal(2, cut.FindAll("tbody tr").Count);
+            cut.WaitForAssertion(() => Assert.Equal(new[] { "고객B", "고객D" }, Rows(cut).Select(r => r.QuerySelectorAll("td")[1].TextContent)));
         }
 
         [Fact]
