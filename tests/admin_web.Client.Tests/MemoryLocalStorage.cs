@@ -10,8 +10,8 @@ namespace admin_web.Client.Tests
     {
         private readonly Dictionary<string, string> _items = new();
 
-        public event EventHandler<ChangingEventArgs> Changing;
-        public event EventHandler<ChangedEventArgs> Changed;
+        public event EventHandler<ChangingEventArgs> Changing { add { } remove { } }
+        public event EventHandler<ChangedEventArgs> Changed { add { } remove { } }
 
         public ValueTask ClearAsync(CancellationToken cancellationToken = default) { _items.Clear(); return default; }
 
