@@ -85,7 +85,7 @@ namespace admin_web.Client.Pages.DortevexMonitoring
         private IAuthenticationManager _authenticationManager { get; set; }
 
         /// <summary>
-        /// Read by the auto refresh loop. The initial true matches the switch's Checked value.
+        /// Read by the auto refresh loop. The initial true matches the switch's Value.
         /// </summary>
         bool _autoRefresh = true;
         MudTable<DortevexMonitoringOrderResponse> _table;
@@ -742,7 +742,7 @@ new MapTypeStyle()
 
             builder.OpenComponent<MudSwitch<bool>>(32);
             builder.AddAttribute(33, "Class", "ml-5");
-            // No Checked value is given, so the switch starts off, matching the initial false of
+            // No Value is given, so the switch starts off, matching the initial false of
             // _viewPartners.
             builder.AddAttribute(34, "ValueChanged", EventCallback.Factory.Create<bool>(this, ViewPartnersChanged));
             builder.AddAttribute(35, "Color", MudBlazor.Color.Primary);

@@ -136,7 +136,7 @@ namespace admin_web.Client.Pages.DortevexOrders
                         }
                     }
                     // Replaces the selection with the server's current state, discarding whatever
-                    // the user picked. The chip set is Mandatory and single-select, so exactly one
+                    // the user picked. The chip set is single-selection, so exactly one
                     // value is expected here.
                     SelectedState.Clear();
                     SelectedState.Add(CurrentState);

@@ -100,7 +100,7 @@ namespace admin_web.Client.Pages.DortevexOrders
         }
 
         /// <summary>
-        /// Bound to the switch's CheckedChanged. The flag must be stored before Refresh, because
+        /// Bound to the switch's ValueChanged. The flag must be stored before Refresh, because
         /// ServerReload reads it when building the request.
         /// </summary>
         private async Task ViewDeletedJobChanged(bool chk)

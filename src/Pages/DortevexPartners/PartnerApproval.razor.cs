@@ -303,7 +303,7 @@ namespace admin_web.Client.Pages.DortevexPartners
                 cell.OpenComponent<MudCheckBox<string>>(13);
                 cell.AddAttribute(14, "Converter", YesNoToBoolConverter);
                 // The checkbox is display-only. Because it is disabled, the user cannot trigger
-                // CheckedChanged, and isdel changes only through the delete flow and reload.
+                // ValueChanged, and isdel changes only through the delete flow and reload.
                 cell.AddAttribute(15, "Disabled", true);
                 cell.AddAttribute(16, "Value", partner.isdel);
                 cell.AddAttribute(17, "ValueChanged", EventCallback.Factory.Create<string>(this, value => partner.isdel = value));
