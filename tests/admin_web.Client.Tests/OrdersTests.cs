@@ -110,9 +110,23 @@ namespace admin_web.Client.Tests
         public async Task DetailOffersTheStatesThatMayFollowAndChangesTheState()
         {
             var (dialogs, cut) = await OpenOrders();
-            ClickMenuItem(Rows(cut, "D26121400006").Single(), "주문상세");
-            dialogs.WaitForAssertion(() => Assert.Equal(new object[] { "WaitDelivery", "Complete" },
-                dialogs.FindComponents<MudChip<object>>().Where(c => !c.Instance.Disabled).Select(c => c.Instance.Value)));
+            // Here the dialog's request resumes on another thread and can beat the dialog's first render, leaving the
+            // chips unset (in the browser it resumes on the page's one thread, after the render): then open it again.
+            for (var attempt = 0; ; attempt++)
+            {
+                ClickMenuItem(Rows(cut, "D26121400006").Single(), "주문상세");
+                try
+                {
+                    dialogs.WaitForAssertion(() => Assert.Equal(new object[] { "WaitDelivery", "Complete" },
+                        dialogs.FindComponents<MudChip<object>>().Where(c => !c.Instance.Disabled).Select(c => c.Instance.Value)), TimeSpan.FromSeconds(3));
+                    break;
+                }
+                catch (Exception) when (attempt < 3)
+                {
+                    dialogs.Find(".mud-button-close").Click();
+                    dialogs.WaitForAssertion(() => Assert.Empty(dialogs.FindAll(".mud-chip")));
+                }
+            }
             dialogs.WaitForAssertion(() => Assert.Contains("배송중", dialogs.Find(".mud-chip-selected").TextContent));
             Assert.Contains("img/map-marker-2-64_2.png", dialogs.Find("img").GetAttribute("src"));
 

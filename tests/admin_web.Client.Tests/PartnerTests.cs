@@ -58,7 +58,8 @@ namespace admin_web.Client.Tests
             Assert.Equal("가입승인대기", state.Instance.Value);
             await state.InvokeAsync(() => state.Instance.ValueChanged.InvokeAsync("가입승인"));
             profile.FindAll("button").First(b => b.TextContent.Contains("Save Changes")).Click();
-            profile.WaitForAssertion(() => Assert.Equal("가입승인", profile.FindComponent<MudSelect<string>>().Instance.Value));
+            Snackbars.WaitForAssertion(() => Assert.Contains("업데이트 성공", Snackbars.Markup));
+            Assert.Equal("가입승인", profile.FindComponent<MudSelect<string>>().Instance.Value);
 
             Assert.Equal("APPROVED", (await Get<IDortevexPartnerManager>().GetAsync("4")).Data.state);
             var approval = Render<PartnerApproval>();
