@@ -170,12 +170,12 @@ namespace AdminServer
                     if (order == null) return BackendFail($"주문을 찾을 수 없습니다: {request.OrderIdx}", 404);
                     if (string.IsNullOrWhiteSpace(request.DeliveryName) || string.IsNullOrWhiteSpace(request.DeliveryPhone) || string.IsNullOrWhiteSpace(request.DeliveryAddr))
                         return BackendFail("배송지 이름, 전화번호, 주소가 필요합니다.");
-                    order.DeliveryAddr = Address(request.DeliveryName, request.DeliveryPhone, request.DeliveryAddr, request.DeliveryAddr2,
-                        request.DeliveryLotAddr1, request.DeliveryLotAddr2, request.DeliveryLotAddr3, request.DeliveryLat, request.DeliveryLng);
+                    order.DeliveryAddr = Locate(store, Address(request.DeliveryName, request.DeliveryPhone, request.DeliveryAddr, request.DeliveryAddr2,
+                        request.DeliveryLotAddr1, request.DeliveryLotAddr2, request.DeliveryLotAddr3, request.DeliveryLat, request.DeliveryLng));
                     if (order.SubOrders?.LastOrDefault() is { } last) last.DeliveryAddrEntity = order.DeliveryAddr;
                     order.needs_sorting = false;
-                    SaveRecipient(store, request.DeliveryPhone, request.DeliveryAddr, request.DeliveryAddr2, request.DeliveryLotAddr1, request.DeliveryLotAddr2,
-                        request.DeliveryLotAddr3, request.DeliveryCompany, request.DeliveryJob, null);
+                    SaveRecipient(store, request.DeliveryPhone, request.DeliveryAddr, request.DeliveryAddr2, order.DeliveryAddr.lot_address_1, order.DeliveryAddr.lot_address_2,
+                        order.DeliveryAddr.lot_address_3, request.DeliveryCompany, request.DeliveryJob, null);
                 }
                 await DashboardHub.Notify(hub, store);
                 return Backend(request.OrderIdx);
@@ -189,15 +189,15 @@ namespace AdminServer
                     if (order == null) return Fail($"주문을 찾을 수 없습니다: {request.OrderId}", 404);
                     if (string.IsNullOrWhiteSpace(request.Name) || string.IsNullOrWhiteSpace(request.Phone) || string.IsNullOrWhiteSpace(request.Address))
                         return Fail("배송지 이름, 전화번호, 주소가 필요합니다.");
-                    order.DeliveryAddr = Address(request.Name, request.Phone, request.Address, request.Address2,
-                        request.LotAddress1, request.LotAddress2, request.LotAddress3, request.Lat, request.Lng);
+                    order.DeliveryAddr = Locate(store, Address(request.Name, request.Phone, request.Address, request.Address2,
+                        request.LotAddress1, request.LotAddress2, request.LotAddress3, request.Lat, request.Lng));
                     order.total_price = request.Price;
                     order.rider_commision = (int)Math.Round(request.Price * commissionRate);
                     order.rider_price = request.Price - order.rider_commision;
                     order.needs_sorting = false;
                     if (order.order_status == "CreateSimpleOrder") order.order_status = "PayCompleted";
-                    SaveRecipient(store, request.Phone, request.Address, request.Address2, request.LotAddress1, request.LotAddress2,
-                        request.LotAddress3, request.Company, request.Job, request.Memo);
+                    SaveRecipient(store, request.Phone, request.Address, request.Address2, order.DeliveryAddr.lot_address_1, order.DeliveryAddr.lot_address_2,
+                        order.DeliveryAddr.lot_address_3, request.Company, request.Job, request.Memo);
                 }
                 await DashboardHub.Notify(hub, store);
                 return Results.Json(Result.Success("분류가 완료되었습니다."));
@@ -209,8 +209,8 @@ namespace AdminServer
                 {
                     var order = store.orders.FirstOrDefault(o => o.order_idx == request.OrderId);
                     if (order == null) return Fail($"주문을 찾을 수 없습니다: {request.OrderId}", 404);
-                    order.PickAddr = Update(order.PickAddr, request.Pickup);
-                    order.DeliveryAddr = Update(order.DeliveryAddr, request.Delivery);
+                    order.PickAddr = Locate(store, Update(order.PickAddr, request.Pickup));
+                    order.DeliveryAddr = Locate(store, Update(order.DeliveryAddr, request.Delivery));
                     return Results.Json(Result.Success("주소가 변경되었습니다."));
                 }
             });
@@ -496,6 +496,19 @@ namespace AdminServer
             var address = current ?? new DortevexOrderAddrResponse();
             (address.first_name, address.mobile_phone, address.address, address.address2) = (item.Name, item.Phone, item.Address, item.Address2);
             (address.lot_address_1, address.lot_address_2, address.lot_address_3) = (item.LotAddress1, item.LotAddress2, item.LotAddress3);
+            return address;
+        }
+
+        /// <summary>
+        /// The address as the store keeps it: one that the address service knows takes its place's coordinates and lot
+        /// address; any other keeps what it was given.
+        /// </summary>
+        private static DortevexOrderAddrResponse Locate(Store store, DortevexOrderAddrResponse address)
+        {
+            var place = store.places.FirstOrDefault(p => p.Address == address.address);
+            if (place == null) return address;
+            (address.lat, address.lng) = (place.Lat, place.Lng);
+            (address.lot_address_1, address.lot_address_2, address.lot_address_3) = (place.LotAddress1, place.LotAddress2, place.LotAddress3);
             return address;
         }
 

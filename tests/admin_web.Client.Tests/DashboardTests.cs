@@ -39,7 +39,7 @@ namespace admin_web.Client.Tests
             RenderProviders();
             var cut = Render<Home>();
             await WaitForPush(cut, model => model.TotalOrderCount > 0);
-            Assert.Equal("13", Tile(cut, "주문건수(전체)"));
+            Assert.Equal("15", Tile(cut, "주문건수(전체)"));
             Assert.Equal(new[] { "10", "2", "4", "3", "1", "1", "1" },
                 new[] { "주문건수(일별)", "간편접수 분류대기", "주문생성", "파트너대기", "픽업중", "배송중", "배송완료" }.Select(label => Tile(cut, label)));
             Assert.Contains("<table class=\"chart-line\">", cut.Markup);

@@ -26,7 +26,7 @@ namespace admin_web.Client.Tests
         public async Task ListPagesWithTheServersTotalSearchesAndShowsDeletedOrdersOnlyWithTheSwitch()
         {
             var (_, cut) = await OpenOrders();
-            cut.WaitForAssertion(() => Assert.Contains("1-10of11", cut.Find(".mud-table-pagination").TextContent.Replace(" ", "")));
+            cut.WaitForAssertion(() => Assert.Contains("1-10of13", cut.Find(".mud-table-pagination").TextContent.Replace(" ", "")));
 
             await Search(cut, "고객K");
             cut.WaitForAssertion(() => Assert.Contains("D26120500013", Assert.Single(Rows(cut)).TextContent));
@@ -41,7 +41,8 @@ namespace admin_web.Client.Tests
             cut.Find("input[type=checkbox]").Change(false);
             cut.WaitForAssertion(() => Assert.Equal(10, Rows(cut).Count));
             cut.FindAll(".mud-table-pagination button").Last().Click();
-            cut.WaitForAssertion(() => Assert.Contains("D26120500013", Assert.Single(Rows(cut)).TextContent));
+            cut.WaitForAssertion(() => Assert.Equal(3, Rows(cut).Count));
+            Assert.Contains("D26112900015", Rows(cut).Last().TextContent);
         }
 
         [Fact]
@@ -183,7 +184,7 @@ namespace admin_web.Client.Tests
             Assert.StartsWith("orders2_", (string)download.GetType().GetProperty("FileName")!.GetValue(download)!);
             using var workbook = new XLWorkbook(new MemoryStream(bytes));
             var ids = workbook.Worksheet(1).RowsUsed().Skip(1).Select(r => r.Cell(1).GetString()).ToList();
-            Assert.Equal(14, ids.Count);
+            Assert.Equal(16, ids.Count);
             Assert.Contains("D26121100010", ids);
         }
     }

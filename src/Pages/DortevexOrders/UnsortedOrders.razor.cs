@@ -800,14 +800,12 @@ namespace admin_web.Client.Pages.DortevexOrders
         }
 
         /// <summary>
-        /// Click and touch both get a callback so the item responds on touch screens as well. This
-        /// overload awaits the returned Task.
+        /// OnClick also answers a tap on touch screens. This overload awaits the returned Task.
         /// </summary>
         private void AddMenuItem(RenderTreeBuilder builder, string text, Func<Task> action)
         {
             AddMenuItem(builder, text,
-                EventCallback.Factory.Create<MouseEventArgs>(this, action),
-                EventCallback.Factory.Create<TouchEventArgs>(this, action));
+                EventCallback.Factory.Create<MouseEventArgs>(this, action));
         }
 
         /// <summary>
@@ -817,15 +815,13 @@ namespace admin_web.Client.Pages.DortevexOrders
         private void AddMenuItem(RenderTreeBuilder builder, string text, Action action)
         {
             AddMenuItem(builder, text,
-                EventCallback.Factory.Create<MouseEventArgs>(this, action),
-                EventCallback.Factory.Create<TouchEventArgs>(this, action));
+                EventCallback.Factory.Create<MouseEventArgs>(this, action));
         }
 
-        private static void AddMenuItem(RenderTreeBuilder builder, string text, EventCallback<MouseEventArgs> onClick, EventCallback<TouchEventArgs> onTouch)
+        private static void AddMenuItem(RenderTreeBuilder builder, string text, EventCallback<MouseEventArgs> onClick)
         {
             builder.OpenComponent<MudMenuItem>(0);
             builder.AddAttribute(1, "OnClick", onClick);
-            builder.AddAttribute(2, "OnTouch", onTouch);
             builder.AddAttribute(3, "ChildContent", MarkupContent(text));
             builder.CloseComponent();
         }

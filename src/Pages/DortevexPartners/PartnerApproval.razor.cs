@@ -368,9 +368,8 @@ namespace admin_web.Client.Pages.DortevexPartners
         private void AddMenuItem(RenderTreeBuilder builder, string text, Action action)
         {
             builder.OpenComponent<MudMenuItem>(0);
-            // Both click and touch invoke the same action on the menu item.
+            // OnClick also answers a tap on touch screens.
             builder.AddAttribute(1, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, action));
-            builder.AddAttribute(2, "OnTouch", EventCallback.Factory.Create<TouchEventArgs>(this, action));
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(content => content.AddContent(4, text)));
             builder.CloseComponent();
         }

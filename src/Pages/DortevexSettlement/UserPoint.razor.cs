@@ -333,7 +333,6 @@ namespace admin_web.Client.Pages.DortevexSettlement
                     {
                         menu.OpenComponent<MudMenuItem>(26);
                         menu.AddAttribute(27, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ChargeUserPoint(user)));
-                        menu.AddAttribute(28, "OnTouch", EventCallback.Factory.Create<TouchEventArgs>(this, () => ChargeUserPoint(user)));
                         menu.AddAttribute(29, "ChildContent", (RenderFragment)(item => item.AddContent(30, "포인트충전")));
                         menu.CloseComponent();
                     }));
