@@ -113,8 +113,8 @@ namespace AdminServer
             {
                 lock (store)
                 {
-                    var source = store.places.FirstOrDefault(p => p.Address == from);
-                    var dest = store.places.FirstOrDefault(p => p.Address == to);
+                    var source = store.PlaceAt(from);
+                    var dest = store.PlaceAt(to);
                     return source == null || dest == null ? Fail("주소를 찾을 수 없습니다.", 404) : Ok(Rules.Fare(source, dest));
                 }
             });
@@ -299,7 +299,7 @@ namespace AdminServer
             {
                 lock (store)
                 {
-                    var place = store.places.FirstOrDefault(p => p.Address == address);
+                    var place = store.PlaceAt(address);
                     return place == null
                         ? Results.NotFound()
                         : Results.Json(new { AddrDepth1 = place.LotAddress1, AddrDepth2 = place.LotAddress2, AddrDepth3 = place.LotAddress3 });
@@ -505,7 +505,7 @@ namespace AdminServer
         /// </summary>
         private static DortevexOrderAddrResponse Locate(Store store, DortevexOrderAddrResponse address)
         {
-            var place = store.places.FirstOrDefault(p => p.Address == address.address);
+            var place = store.PlaceAt(address.address);
             if (place == null) return address;
             (address.lat, address.lng) = (place.Lat, place.Lng);
             (address.lot_address_1, address.lot_address_2, address.lot_address_3) = (place.LotAddress1, place.LotAddress2, place.LotAddress3);

@@ -74,6 +74,11 @@ namespace AdminServer
         public List<UserPoint> points { get; set; } = new();
 
         /// <summary>
+        /// The place the address service knows at this address, or null.
+        /// </summary>
+        public Place PlaceAt(string address) => places.FirstOrDefault(p => p.Address == address);
+
+        /// <summary>
         /// Reads the seed; every date in it moves by the days from its base_date to today, so the seed stays current.
         /// </summary>
         public static Store Load(string path)
