@@ -25,9 +25,10 @@ namespace admin_web.Client.Shared
     /// Only signed-in users register for the notice.
     /// </summary>
     [Authorize]
-    public class UpdateAvailableDetector : ComponentBase
+    public class UpdateAvailableDetector : ComponentBase, System.IDisposable
     {
         private bool _newVersionAvailable;
+        private DotNetObjectReference<UpdateAvailableDetector> _objectReference;
 
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
@@ -57,10 +58,13 @@ namespace admin_web.Client.Shared
         private async Task RegisterForUpdateAvailableNotification()
         {
             // Script keeps this object reference and calls OnUpdateAvailable on it when the
-            // browser reports a new version.
+            // browser reports a new version, until Dispose releases it.
+            _objectReference = DotNetObjectReference.Create(this);
             await _jsRuntime.InvokeAsync<object>("registerForUpdateAvailableNotification",
-                DotNetObjectReference.Create(this), nameof(OnUpdateAvailable));
+                _objectReference, nameof(OnUpdateAvailable));
         }
+
+        public void Dispose() => _objectReference?.Dispose();
 
         /// <summary>
         /// The identifier must match the method name passed at registration, because script calls

@@ -1,6 +1,7 @@
 using admin_web.Client.Infrastructure.Managers.Urbandelivery.Orders;
 using admin_web.Client.Pages.DortevexMonitoring;
 using Bunit;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace admin_web.Client.Tests
 {
@@ -45,6 +46,18 @@ namespace admin_web.Client.Tests
 
             cut.WaitForAssertion(() => Assert.Equal("범위 N 37.5704 S 37.5133 E 127.1001 W 126.9226", cut.Find(".map-bounds").TextContent));
             Assert.StartsWith("중심 37.54185, 127.01135 (zoom 10)", cut.Find(".map-center").TextContent);
+        }
+
+        [Fact]
+        public async Task AnOrderWithoutALongitudeIsListedWithoutAMarker()
+        {
+            var store = Server.Services.GetRequiredService<AdminServer.Store>();
+            lock (store) store.orders.Single(o => o.order_id == "D26121400003").DeliveryAddr.lng = null;
+            await SignInAsync();
+            RenderProviders();
+            var cut = Render<MonitoringMap>();
+            cut.WaitForAssertion(() => Assert.Equal(3, Rows(cut).Count));
+            Assert.Equal(new[] { "1 @ 37.5133, 127.1001", "3 @ 37.5704, 126.9921" }, cut.FindAll(".map-marker").Select(m => m.TextContent));
         }
     }
 }

@@ -1,3 +1,4 @@
+using admin_web.Client.Pages.DortevexMonitoring;
 using admin_web.Client.Pages.DortevexOrders;
 using Bunit;
 using ClosedXML.Excel;
@@ -45,6 +46,20 @@ namespace admin_web.Client.Tests
             Assert.Contains("D26112900015", Rows(cut).Last().TextContent);
         }
 
+        [Theory]
+        [InlineData(typeof(Orders2))]
+        [InlineData(typeof(UnsortedOrders))]
+        [InlineData(typeof(UnsortedOrders2))]
+        [InlineData(typeof(MonitoringMap))]
+        public void AListTheServerRefusesShowsItsAnswerAndAnEmptyTable(Type page)
+        {
+            RenderProviders();
+            var cut = Render(b => { b.OpenComponent(0, page); b.CloseComponent(); });
+            Snackbars.WaitForAssertion(() => Assert.Contains("401 Unauthorized", Snackbars.Markup));
+            cut.WaitForAssertion(() => Assert.NotNull(cut.Find(".mud-table")));
+            Assert.Empty(cut.FindAll("tbody tr.mud-table-row"));
+        }
+
         [Fact]
         public async Task InvoicePrintsTheOrdersSenderRecipientAndGoodsThroughTheBrowser()
         {
@@ -87,6 +102,21 @@ namespace admin_web.Client.Tests
             ShowDetails(cut, "D26121400001", "고객AA");
             Assert.Contains("1203호", cut.Markup);
         }
+
+        [Fact]
+        public async Task AnAddressUpdateThatCannotReachTheServerClosesAsCancelled()
+        {
+            var (dialogs, cut) = await OpenOrders();
+            IDialogReference dialog = null;
+            Get<IDialogService>().OnDialogInstanceAdded += reference => dialog = reference;
+            ClickMenuItem(Rows(cut, "D26121400001").Single(), "주소수정");
+            dialogs.WaitForAssertion(() => Assert.False(Button(dialogs, "Update").HasAttribute("disabled")));
+            await Server.DisposeAsync();
+            Button(dialogs, "Update").Click();
+
+            Assert.True((await dialog!.Result.WaitAsync(TimeSpan.FromSeconds(10)))!.Canceled);
+            Assert.DoesNotContain("주소가 변경되었습니다.", Snackbars.Markup);
+        }
     
         private void Confirm(IRenderedComponent<MudDialogProvider> dialogs, string button)
         {
@@ -111,23 +141,9 @@ namespace admin_web.Client.Tests
         public async Task DetailOffersTheStatesThatMayFollowAndChangesTheState()
         {
             var (dialogs, cut) = await OpenOrders();
-            // Here the dialog's request resumes on another thread and can beat the dialog's first render, leaving the
-            // chips unset (in the browser it resumes on the page's one thread, after the render): then open it again.
-            for (var attempt = 0; ; attempt++)
-            {
-                ClickMenuItem(Rows(cut, "D26121400006").Single(), "주문상세");
-                try
-                {
-                    dialogs.WaitForAssertion(() => Assert.Equal(new object[] { "WaitDelivery", "Complete" },
-                        dialogs.FindComponents<MudChip<object>>().Where(c => !c.Instance.Disabled).Select(c => c.Instance.Value)), TimeSpan.FromSeconds(3));
-                    break;
-                }
-                catch (Exception) when (attempt < 3)
-                {
-                    dialogs.Find(".mud-button-close").Click();
-                    dialogs.WaitForAssertion(() => Assert.Empty(dialogs.FindAll(".mud-chip")));
-                }
-            }
+            ClickMenuItem(Rows(cut, "D26121400006").Single(), "주문상세");
+            dialogs.WaitForAssertion(() => Assert.Equal(new object[] { "WaitDelivery", "Complete" },
+                dialogs.FindComponents<MudChip<object>>().Where(c => !c.Instance.Disabled).Select(c => c.Instance.Value)));
             dialogs.WaitForAssertion(() => Assert.Contains("배송중", dialogs.Find(".mud-chip-selected").TextContent));
             Assert.Contains("img/map-marker-2-64_2.png", dialogs.Find("img").GetAttribute("src"));
 

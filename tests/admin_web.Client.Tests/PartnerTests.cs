@@ -69,6 +69,16 @@ namespace admin_web.Client.Tests
         }
 
         [Fact]
+        public async Task AnUnknownPartnersProfileShowsTheServersAnswer()
+        {
+            await SignInWithProviders();
+            var profile = Render<PartnerProfile>(p => p.Add(c => c.Id, "999"));
+            Snackbars.WaitForAssertion(() => Assert.Contains("파트너를 찾을 수 없습니다: 999", Snackbars.Markup));
+            profile.WaitForAssertion(() => Assert.Empty(profile.FindAll(".mud-progress-circular")));
+            Assert.Empty(profile.FindAll("input"));
+        }
+
+        [Fact]
         public async Task ProfileEditsAreSavedAndPhotosAndAgreementsShown()
         {
             await SignInWithProviders();

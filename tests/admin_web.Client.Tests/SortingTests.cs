@@ -1,6 +1,7 @@
 using admin_web.Client.Pages.DortevexOrders;
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 
 namespace admin_web.Client.Tests
@@ -39,6 +40,16 @@ namespace admin_web.Client.Tests
 
             cut.WaitForAssertion(() => Assert.Empty(Rows(cut)));
             ShowsInOrders("D26121400014", "화양동");
+        }
+
+        [Fact]
+        public async Task StopOverListPagesOnlyTheStopOverOrdersAmongOtherTypesToSort()
+        {
+            var store = Server.Services.GetRequiredService<AdminServer.Store>();
+            lock (store) store.orders.Where(o => o.order_type == "OnSite").ToList().ForEach(o => o.needs_sorting = true);
+            var (_, cut) = await OpenPage<UnsortedOrders>(1);
+            Assert.Contains("D26121400014", Rows(cut)[0].TextContent);
+            Assert.Contains("1-1of1", cut.Find(".mud-table-pagination").TextContent.Replace(" ", ""));
         }
 
         [Fact]

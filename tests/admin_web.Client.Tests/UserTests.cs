@@ -62,6 +62,17 @@ namespace admin_web.Client.Tests
         }
 
         [Fact]
+        public async Task AnUnknownUsersProfileShowsTheServersAnswer()
+        {
+            await SignInAsync();
+            RenderProviders();
+            var cut = Render<UserProfile>(p => p.Add(c => c.Id, "999"));
+            Snackbars.WaitForAssertion(() => Assert.Contains("사용자를 찾을 수 없습니다: 999", Snackbars.Markup));
+            cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-progress-circular")));
+            Assert.Empty(cut.FindAll("input"));
+        }
+
+        [Fact]
         public async Task ChargingPointsAddsAHistoryRowAndChangesTheBalance()
         {
             var (dialogs, cut) = await Open<UserPoint>(5);

@@ -469,8 +469,8 @@ new MapTypeStyle()
 
         /// <summary>
         /// Called by the table with its current page and page size. On failure it shows each
-        /// message and returns null, leaving _pagedData and the markers from the previous load as
-        /// they were.
+        /// message and returns an empty page, leaving _pagedData and the markers from the previous
+        /// load as they were.
         /// </summary>
         async Task<TableData<DortevexMonitoringOrderResponse>> ServerReload(TableState state)
         {
@@ -483,7 +483,7 @@ new MapTypeStyle()
                 {
                     _snackBar.Add(message, Severity.Error);
                 }
-                return null;
+                return new TableData<DortevexMonitoringOrderResponse>() { Items = Array.Empty<DortevexMonitoringOrderResponse>() };
             }           
 
             _pagedData = res.Data;
@@ -533,8 +533,8 @@ new MapTypeStyle()
         async Task AddMarker_Items(DortevexMonitoringOrderResponse res)
         {
 
-            // Skips the order only when both coordinates are missing.
-            if (res.DeliveryAddr?.lat == null && res.DeliveryAddr?.lng== null)
+            // Skips the order when either coordinate is missing.
+            if (res.DeliveryAddr?.lat == null || res.DeliveryAddr?.lng== null)
             {
                 return;
             }

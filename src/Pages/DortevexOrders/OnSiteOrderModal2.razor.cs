@@ -156,6 +156,7 @@ namespace admin_web.Client.Pages.DortevexOrders
             }
             catch (Exception ex)
             {
+                _snackBar.Add(ex.Message, Severity.Error);
                 _onSiteOrderModel.PickupLotAddr1 = null;
                 _onSiteOrderModel.PickupLotAddr2 = null;
                 _onSiteOrderModel.PickupLotAddr3 = null;
@@ -179,6 +180,7 @@ namespace admin_web.Client.Pages.DortevexOrders
             }
             catch (Exception ex)
             {
+                _snackBar.Add(ex.Message, Severity.Error);
                 _onSiteOrderModel.DeliveryLotAddr1 = null;
                 _onSiteOrderModel.DeliveryLotAddr2 = null;
                 _onSiteOrderModel.DeliveryLotAddr3 = null;
@@ -196,10 +198,9 @@ namespace admin_web.Client.Pages.DortevexOrders
             }
             set
             {
-                // The model's UserIdx follows the selected customer. A null value throws here,
-                // since value is dereferenced without a check.
+                // The model's UserIdx follows the selected customer. A null value clears it.
                 _userSearchResult = value;
-                _onSiteOrderModel.UserIdx = value.UserIdx;
+                _onSiteOrderModel.UserIdx = value?.UserIdx ?? 0;
 
             }
         }

@@ -94,14 +94,13 @@ namespace admin_web.Client.Pages.DortevexOrders
         private string DeliveryImage0 => Order?.Detail?.delivery_url?.Split(',')?.Skip(0)?.Take(1)?.SingleOrDefault();
         private string DeliveryImage1 => Order?.Detail?.delivery_url?.Split(',')?.Skip(1)?.Take(1)?.SingleOrDefault();
 
-        protected override async Task OnInitializedAsync()
+        protected override async Task OnAfterRenderAsync(bool firstRender)
         {
             try
             {
-                // Runs before the first render, so the chip @ref fields may not be assigned yet.
-                // The null dereference that follows would be swallowed inside
-                // UpdateOrderStateChips and leave the chips unset.
-                await UpdateOrderStateChips();
+                // Runs once, after the first render, so the chip @ref fields are assigned.
+                if (firstRender)
+                    await UpdateOrderStateChips();
             }
             catch (System.Exception ex)
             {
@@ -125,7 +124,7 @@ namespace admin_web.Client.Pages.DortevexOrders
                     foreach (var chip in Chips)
                     {
                         // chip.Value is compared as a string. If ChangeableState is null, this
-                        // throws, and the empty catch below drops the whole refresh.
+                        // throws, and the catch below reports it and drops the whole refresh.
                         if (ChangeableState.Contains(chip.Value as string))
                         {
                             chip.Disabled = false;
@@ -145,8 +144,9 @@ namespace admin_web.Client.Pages.DortevexOrders
                     StateHasChanged();
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                _snackBar.Add(ex.Message, Severity.Error);
             }
         }
 

@@ -82,7 +82,7 @@ namespace admin_web.Client.Pages.DortevexOrders
         /// <summary>
         /// MudTable calls this for every page, page size change and ReloadServerData. state.Page is
         /// passed through unchanged, so the manager receives the table's zero-based page index. On
-        /// failure it returns null after showing every server message.
+        /// failure it returns an empty page after showing every server message.
         /// </summary>
         private async Task<TableData<DortevexOrderResponse>> ServerReload(TableState state)
         {
@@ -90,7 +90,7 @@ namespace admin_web.Client.Pages.DortevexOrders
             if (!response.Succeeded)
             {
                 foreach (var message in response.Messages) _snackBar.Add(message, Severity.Error);
-                return null;
+                return new TableData<DortevexOrderResponse>() { Items = Array.Empty<DortevexOrderResponse>() };
             }
             var data = response.Data;
             // Kept in a field so TotalItems drives the pager; it is the server's total match

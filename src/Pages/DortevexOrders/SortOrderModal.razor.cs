@@ -144,7 +144,7 @@ namespace admin_web.Client.Pages.DortevexOrders
             {
                 // A failed lot-address lookup clears all three lot parts rather than leaving parts
                 // from a previously chosen address next to the new road address.
-                var message = e.Message;
+                _snackBar.Add(e.Message, Severity.Error);
                 this._sortJobModel.DeliveryLotAddr1 = null;
                 this._sortJobModel.DeliveryLotAddr2 = null;
                 this._sortJobModel.DeliveryLotAddr3 = null;

@@ -170,8 +170,9 @@ namespace admin_web.Client.Pages.DortevexOrders
             catch (Exception ex)
             {
                 // If the lot lookup fails, the lot fields are cleared instead of keeping values
-                // from an earlier address. The address and coordinates set above are kept.
-                var message = ex.Message;
+                // from an earlier address, and the failure is shown. The address and coordinates
+                // set above are kept.
+                _snackBar.Add(ex.Message, Severity.Error);
                 SimpleJobSortModel.LotAddress1 = null;
                 SimpleJobSortModel.LotAddress2 = null;
                 SimpleJobSortModel.LotAddress3 = null;

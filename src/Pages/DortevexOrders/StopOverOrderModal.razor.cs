@@ -180,7 +180,7 @@ namespace admin_web.Client.Pages.DortevexOrders
             {
                 // On failure the lot parts are reset to null so they never describe an earlier
                 // address while the road address is already the new one.
-                var msg = ex.Message;
+                _snackBar.Add(ex.Message, Severity.Error);
                 _onSiteOrderModel.PickupLotAddr1 = null;
                 _onSiteOrderModel.PickupLotAddr2 = null;
                 _onSiteOrderModel.PickupLotAddr3 = null;
@@ -206,7 +206,7 @@ namespace admin_web.Client.Pages.DortevexOrders
             {
                 // Same rule as for pickup: a failed lookup leaves no stale lot-address parts
                 // behind.
-                var msg = ex.Message;
+                _snackBar.Add(ex.Message, Severity.Error);
                 _onSiteOrderModel.DeliveryLotAddr1 = null;
                 _onSiteOrderModel.DeliveryLotAddr2 = null;
                 _onSiteOrderModel.DeliveryLotAddr3 = null;
@@ -225,9 +225,8 @@ namespace admin_web.Client.Pages.DortevexOrders
             set
             {
                 _userSearchResult = value;
-                // Setting this to null throws, since value is dereferenced without a null check,
-                // unlike the address setters below.
-                _onSiteOrderModel.UserIdx = value.UserIdx;
+                // A null value clears the user, like the address setters below.
+                _onSiteOrderModel.UserIdx = value?.UserIdx ?? 0;
             }
         }
         private class UserInfo

@@ -140,6 +140,7 @@ namespace admin_web.Client.Pages.DortevexOrders
             // isNoCritic is always true here. Only the deleted flag and the search text come from
             // the page controls.
             var response = await _dortevexOrderManager.GetAllAsync(
+                NoPaging: true,
                 isNoCritic: true,
                 includeDeleted: _viewDeleted, 
                 pageNumber: state.Page,
@@ -154,26 +155,24 @@ namespace admin_web.Client.Pages.DortevexOrders
                 {
                     _snackBar.Add(message, Severity.Error);
                 }
-                // Returning null means the table gets no data for this load. The error messages
-                // are the only feedback the user sees.
-                return null;
+                // The table gets an empty page for this load. The error messages are the only
+                // feedback the user sees.
+                return new TableData<DortevexOrderResponse>() { Items = Array.Empty<DortevexOrderResponse>() };
             }
          
             IEnumerable<DortevexOrderResponse> entityList = response.Data;
 
-            // Only stop-over orders are kept, and they are filtered on the client after the server
-            // has paged. A page can therefore show fewer rows than PageSize, even none, while the
-            // other types still fill the server page.
-            entityList = entityList.Where(m => m.order_type == "StopOver");
+            // Only stop-over orders are kept. The server sends every match unpaged, so they are
+            // filtered on the client before the page is cut from them.
+            entityList = entityList.Where(m => m.order_type == "StopOver").ToList();
             
-            // TotalItems comes from the server count, not from the filtered list. The pager counts
-            // every order the query matched, including rows removed above. For example, a count of
-            // 40 with 10 stop-overs still shows 4 pages of 10.
-            _totalItems = response.Count;
+            // TotalItems counts the stop-over orders alone, so the pager matches the rows shown.
+            // For example, a query matching 40 orders with 10 stop-overs shows 1 page of 10.
+            _totalItems = entityList.Count();
 
 
 
-            return new TableData<DortevexOrderResponse>() { TotalItems = _totalItems, Items = entityList };
+            return new TableData<DortevexOrderResponse>() { TotalItems = _totalItems, Items = entityList.Skip(state.Page * state.PageSize).Take(state.PageSize) };
         }
 
         private async Task ViewDeletedJobChanged(bool chk)
@@ -614,7 +613,7 @@ namespace admin_web.Client.Pages.DortevexOrders
             builder.OpenComponent<MudTh>(0);
             // The detail cell is meant to span the table's columns so the card grid uses the full
             // row width.
-            builder.AddAttribute(1, "colspan", "12");
+            builder.AddAttribute(1, "colspan", "13");
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(cell =>
             {
                 cell.OpenComponent<MudGrid>(0);

@@ -75,7 +75,7 @@ namespace admin_web.Client.Pages.DortevexOrders
                 var response = await _dortevexOrderManager.UpdateAddressAsync(AddressModel);
                 if (response.Succeeded)
                 {
-                    _snackBar.Add(response.Messages[0], Severity.Success);
+                    foreach (var message in response.Messages) _snackBar.Add(message, Severity.Success);
                     // Closes the dialog only after the server reports success, so the caller sees
                     // a result instead of a cancel.
                     MudDialog.Close();
@@ -93,9 +93,10 @@ namespace admin_web.Client.Pages.DortevexOrders
             catch (System.Exception ex)
             {
                 // Exceptions, such as network or deserialization failures, are reported and the
-                // dialog closes. This differs from a server-side failure, which keeps it open.
+                // dialog closes as cancelled, so the caller does not take the update as saved.
+                // This differs from a server-side failure, which keeps it open.
                 _snackBar.Add(ex.Message, Severity.Error);
-                MudDialog.Close();
+                MudDialog.Cancel();
             }
         }
 

@@ -96,7 +96,7 @@ namespace admin_web.Client.Pages.DortevexOrders
         {
             // Page and PageSize come from the table state. _viewDeleted and _searchString are read
             // at call time, so callers must set those fields before calling Refresh.
-            IResult<List<DortevexOrderResponse>> response = await _dortevexOrderManager.GetAllAsync(UnassignedOnly: true, NoPaging: null, includeDeleted: _viewDeleted, state.Page, state.PageSize, null, null, _searchString);
+            IResult<List<DortevexOrderResponse>> response = await _dortevexOrderManager.GetAllAsync(UnassignedOnly: true, NoPaging: true, includeDeleted: _viewDeleted, state.Page, state.PageSize, null, null, _searchString);
             if (!response.Succeeded)
             {
                 // Each server message is shown as its own error snackbar.
@@ -104,17 +104,16 @@ namespace admin_web.Client.Pages.DortevexOrders
                 {
                     _snackBar.Add(message, Severity.Error);
                 }
-                return null;
+                return new TableData<DortevexOrderResponse>() { Items = Array.Empty<DortevexOrderResponse>() };
             }
 
             // 2023-11-09 : 웹에서 우선큐 배정시, 본사배송은 스탑오버 데이터 표시 제거
-            var queryableData = response.Data.Where(m => m.order_type != "StopOver");
+            var queryableData = response.Data.Where(m => m.order_type != "StopOver").ToList();
 
-            // TotalItems takes the server's count, while StopOver rows are dropped from this page
-            // only after paging, so a page can show fewer rows than PageSize even though the pager
-            // counts them.
-            _totalItems = response.Count;
-            return new TableData<DortevexOrderResponse>() { TotalItems = _totalItems, Items = queryableData };
+            // The server sends every match unpaged, so StopOver rows are dropped before the page is
+            // cut, and TotalItems counts only the rows that remain.
+            _totalItems = queryableData.Count;
+            return new TableData<DortevexOrderResponse>() { TotalItems = _totalItems, Items = queryableData.Skip(state.Page * state.PageSize).Take(state.PageSize) };
         }
 
         private async Task ViewDeletedJobChanged(bool chk)

@@ -107,8 +107,8 @@ namespace admin_web.Client.Pages.DortevexPartners
         protected override async Task OnInitializedAsync()
         {
             await GetPartnerProfileAsync();
-            // This is set after the first fetch whether or not it succeeded, so the grid renders
-            // once this await returns.
+            // This is set after the first fetch whether or not it succeeded, so the grid, or the
+            // title alone when the fetch failed, renders once this await returns.
             _loaded = true;
         }
 
@@ -137,6 +137,13 @@ namespace admin_web.Client.Pages.DortevexPartners
                 Title = $"{_res.first_name} 파트너 프로필";
                 Description = _res.email_address;
             }
+            else
+            {
+                foreach (var message in response.Messages)
+                {
+                    _snackBar.Add(message, Severity.Error);
+                }
+            }
         }
 
         /// <summary>
@@ -159,6 +166,12 @@ namespace admin_web.Client.Pages.DortevexPartners
                 builder.AddAttribute(4, "Color", Color.Primary);
                 builder.AddAttribute(5, "Indeterminate", true);
                 builder.CloseComponent();
+                return;
+            }
+
+            // A failed fetch leaves _res null: only the title is drawn, and the snackbar says why.
+            if (_res == null)
+            {
                 return;
             }
 

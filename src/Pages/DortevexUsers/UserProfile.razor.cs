@@ -69,7 +69,7 @@ namespace admin_web.Client.Pages.DortevexUsers
         {
             await GetUserProfileAsync();
             // This is set after the fetch whether or not it succeeded, so the spinner always gives
-            // way to the profile layout.
+            // way to the profile layout, or to the header alone when the fetch failed.
             _loaded = true;
         }
 
@@ -83,6 +83,13 @@ namespace admin_web.Client.Pages.DortevexUsers
                 // fails they keep their parameter values.
                 Title = _res.first_name + " 프로필";
                 Description = _res.email_address;
+            }
+            else
+            {
+                foreach (var message in response.Messages)
+                {
+                    _snackBar.Add(message, Severity.Error);
+                }
             }
         }
 
@@ -127,6 +134,11 @@ namespace admin_web.Client.Pages.DortevexUsers
                 builder.AddAttribute(4, "Color", Color.Primary);
                 builder.AddAttribute(5, "Indeterminate", true);
                 builder.CloseComponent();
+                return;
+            }
+            // A failed fetch leaves _res null: only the header is drawn, and the snackbar says why.
+            if (_res == null)
+            {
                 return;
             }
             builder.OpenComponent<MudGrid>(6);
