@@ -34,7 +34,6 @@ using admin_web.Client.Infrastructure.Managers.Preferences;
 using admin_web.Client.Infrastructure.Authentication;
 using admin_web.Client.Shared.Components;
 using admin_web.Application.Responses.UrbanDelivery;
-using OneOf;
 using System.Net.Http.Headers;
  
 
@@ -527,7 +526,7 @@ new MapTypeStyle()
             LatLngBoundsLiteral Ll = await bounds.ToJson();
 
             // A default Padding is passed as the padding choice of the OneOf argument.
-            await map1.InteropObject.FitBounds(Ll, (OneOf<int, Padding>)new Padding());
+            await map1.InteropObject.FitBounds(Ll, new Padding());
         }
 
         async Task AddMarker_Items(DortevexMonitoringOrderResponse res)

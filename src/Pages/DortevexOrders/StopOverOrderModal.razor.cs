@@ -126,7 +126,7 @@ namespace admin_web.Client.Pages.DortevexOrders
                 _snackBar.Add("요금생성 성공", Severity.Success);
                 // A missing total becomes 0 rather than leaving the previous price, so a fare
                 // lookup with no total clears any earlier estimate.
-                _onSiteOrderModel.Price = result.Data.fare_total ?? default(int);
+                _onSiteOrderModel.Price = result.Data.fare_total ?? 0;
                 StateHasChanged();
             }
             else
@@ -150,7 +150,7 @@ namespace admin_web.Client.Pages.DortevexOrders
                     // Treats a failed result as carrying a string payload for the message; the
                     // cast yields null if the result is not an IBackendResult<string>, and reading
                     // r2.data then throws, which the catch below reports as a snackbar error.
-                    var r2 = (IBackendResult)result as IBackendResult<string>;
+                    var r2 = result as IBackendResult<string>;
                     _snackBar.Add($"주문생성 실패:{result.statusCode}-{r2.data}", Severity.Error);
                 }
             }
@@ -280,15 +280,15 @@ namespace admin_web.Client.Pages.DortevexOrders
                 _onSiteOrderModel.PickupLotAddr1 = value?.lot_address_1;
                 _onSiteOrderModel.PickupLotAddr2 = value?.lot_address_2;
                 _onSiteOrderModel.PickupLotAddr3 = value?.lot_address_3;
-                _onSiteOrderModel.PickupLat = value?.lat ?? default(decimal);
-                _onSiteOrderModel.PickupLng = value?.lng ?? default(decimal);
+                _onSiteOrderModel.PickupLat = value?.lat ?? 0;
+                _onSiteOrderModel.PickupLng = value?.lng ?? 0;
                 // Keeps the map search box showing the address that came from the phone lookup, so
                 // both inputs stay consistent.
                 _pickupKeyword = new KakaoKeywordResult
                 {
                     Address = value?.address,
-                    Lat = value?.lat ?? default(decimal),
-                    Lng = value?.lng ?? default(decimal)
+                    Lat = value?.lat ?? 0,
+                    Lng = value?.lng ?? 0
                 };
             }
         }
@@ -311,8 +311,8 @@ namespace admin_web.Client.Pages.DortevexOrders
                 mobile_phone = mobilePhone,
                 address = null, address2 = null,
                 first_name = null,
-                lat = default(decimal),
-                lng = default(decimal)
+                lat = 0,
+                lng = 0
             };
 
             return searchLst.Prepend(addNewPhone);
@@ -341,15 +341,15 @@ namespace admin_web.Client.Pages.DortevexOrders
                 _onSiteOrderModel.DeliveryLotAddr1 = value?.lot_address_1;
                 _onSiteOrderModel.DeliveryLotAddr2 = value?.lot_address_2;
                 _onSiteOrderModel.DeliveryLotAddr3 = value?.lot_address_3;
-                _onSiteOrderModel.DeliveryLat = value?.lat ?? default(decimal);
-                _onSiteOrderModel.DeliveryLng = value?.lng ?? default(decimal);
+                _onSiteOrderModel.DeliveryLat = value?.lat ?? 0;
+                _onSiteOrderModel.DeliveryLng = value?.lng ?? 0;
                 // Keeps the delivery map search box in step with the address taken from the phone
                 // lookup.
                 _deliveryKeyword = new KakaoKeywordResult
                 {
                     Address = value?.address,
-                    Lat = value?.lat ?? default(decimal),
-                    Lng = value?.lng ?? default(decimal)
+                    Lat = value?.lat ?? 0,
+                    Lng = value?.lng ?? 0
                 };
             }
         }

@@ -196,7 +196,7 @@ namespace admin_web.Client.Pages.DortevexSettlement
 
             builder.OpenComponent<MudTable<DortevexUserResponse>>(10);
             builder.AddAttribute(11, "Hover", true);
-            builder.AddAttribute(12, "Items", (IEnumerable<DortevexUserResponse>)_userList);
+            builder.AddAttribute(12, "Items", _userList);
             builder.AddAttribute(13, "Breakpoint", Breakpoint.Sm);
             builder.AddAttribute(14, "Dense", true);
             builder.AddAttribute(15, "Bordered", false);
@@ -233,7 +233,7 @@ namespace admin_web.Client.Pages.DortevexSettlement
             builder.OpenComponent<MudTable<DortevexSettlementUserPointResponse>>(29);
             builder.AddAttribute(30, "Hover", true);
             builder.AddAttribute(31, "RowsPerPage", 25);
-            builder.AddAttribute(32, "Items", (IEnumerable<DortevexSettlementUserPointResponse>)_userPointList);
+            builder.AddAttribute(32, "Items", _userPointList);
             builder.AddAttribute(33, "Dense", true);
             builder.AddAttribute(34, "Bordered", false);
             builder.AddAttribute(35, "Striped", true);

@@ -202,7 +202,7 @@ namespace admin_web.Client.Pages.DortevexUsers
                     // after UpdateUserInfo finishes.
                     action.AddAttribute(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, UpdateUserInfo));
                     action.AddAttribute(5, "ButtonType", ButtonType.Submit);
-                    action.AddAttribute(6, "ChildContent", (RenderFragment)(text => text.AddContent(0, (string)_localizer["Save Changes"])));
+                    action.AddAttribute(6, "ChildContent", (RenderFragment)(text => text.AddContent(0, _localizer["Save Changes"])));
                     action.CloseComponent();
                 });
             }));
